@@ -108,6 +108,14 @@ namespace HTTSLib {
 	}
 
 	/// <summary>
+	/// The coclass interface: the default interface and the events together, created as
+	/// TextToSpeechClass.
+	/// </summary>
+	[ComImport, Guid("2398E32E-5C6E-11D1-8C65-0060081841DE"), CoClass(typeof(TextToSpeechClass))]
+	public interface TextToSpeech : ITextToSpeech, _TextToSpeechEvents_Event {
+	}
+
+	/// <summary>
 	/// FCanCreate lets managed code create the engine with new. ComSourceInterfaces takes a
 	/// null-separated list of event interface names, which is why the name ends in null characters.
 	/// </summary>
@@ -118,8 +126,9 @@ namespace HTTSLib {
 		/// to the COM object. Their DispIds and marshalling must stay identical to ITextToSpeech.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.InternalCall)]
+		// The event Speak takes the name, so the method Speak is reached through ITextToSpeech.
 		[DispId(2)]
-		public virtual extern void Speak([MarshalAs(UnmanagedType.BStr), In] string Text);
+		extern void ITextToSpeech.Speak([MarshalAs(UnmanagedType.BStr), In] string Text);
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		[DispId(3)]
 		public virtual extern void StopSpeaking();
@@ -199,5 +208,12 @@ namespace HTTSLib {
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		[DispId(0x41)]
 		public virtual extern int Find([MarshalAs(UnmanagedType.BStr), In] string RankList);
+		public virtual extern event _TextToSpeechEvents_ClickInEventHandler ClickIn;
+		public virtual extern event _TextToSpeechEvents_ClickOutEventHandler ClickOut;
+		public virtual extern event _TextToSpeechEvents_AttribChangedEventHandler AttribChanged;
+		public virtual extern event _TextToSpeechEvents_SpeakingStartedEventHandler SpeakingStarted;
+		public virtual extern event _TextToSpeechEvents_SpeakingDoneEventHandler SpeakingDone;
+		public virtual extern event _TextToSpeechEvents_SpeakEventHandler Speak;
+		public virtual extern event _TextToSpeechEvents_VisualEventHandler Visual;
 	}
 }

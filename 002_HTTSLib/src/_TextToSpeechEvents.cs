@@ -75,4 +75,22 @@ namespace HTTSLib
 		[DispId(7)]
 		void Visual(short Phoneme, short EnginePhoneme, int hints, short MouthHeight, short bMouthWidth, short bMouthUpturn, short bJawOpen, short TeethUpperVisible, short TeethLowerVisible, short TonguePosn, short LipTension);
 	}
+
+	/// <summary>
+	/// The events of _TextToSpeechEvents as .NET events. The runtime finds the provider that
+	/// connects them to the engine through ComEventInterface.
+	/// </summary>
+	[ComEventInterface(typeof(_TextToSpeechEvents), typeof(_TextToSpeechEvents_EventProvider))]
+	[TypeLibType(TypeLibTypeFlags.FHidden)]
+	[ComVisible(false)]
+	public interface _TextToSpeechEvents_Event
+	{
+		event _TextToSpeechEvents_ClickInEventHandler ClickIn;
+		event _TextToSpeechEvents_ClickOutEventHandler ClickOut;
+		event _TextToSpeechEvents_AttribChangedEventHandler AttribChanged;
+		event _TextToSpeechEvents_SpeakingStartedEventHandler SpeakingStarted;
+		event _TextToSpeechEvents_SpeakingDoneEventHandler SpeakingDone;
+		event _TextToSpeechEvents_SpeakEventHandler Speak;
+		event _TextToSpeechEvents_VisualEventHandler Visual;
+	}
 }

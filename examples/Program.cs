@@ -1,0 +1,45 @@
+using System;
+using System.Runtime.InteropServices;
+using HTTSLib;
+
+namespace Examples
+{
+	/// <summary>
+	/// One short run of each part: Examples.exe PART ARGS...
+	/// </summary>
+	class Program
+	{
+		[STAThread]
+		static int Main(string[] args)
+		{
+			switch (args.Length > 0 ? args[0] : "")
+			{
+				case "tts": Tts(args[1]); return 0;
+				default:
+					Console.WriteLine("usage: Examples.exe tts TEXT");
+					return 1;
+			}
+		}
+
+		/// <summary>
+		/// Does the runtime's part: finds the event provider through ComEventInterface and
+		/// creates it on the engine.
+		/// </summary>
+		static void Tts(string text)
+		{
+			TextToSpeechEngine engine = new TextToSpeechEngine();
+			ComEventInterfaceAttribute attribute = (ComEventInterfaceAttribute)Attribute.GetCustomAttribute(
+				typeof(_TextToSpeechEvents_Event), typeof(ComEventInterfaceAttribute));
+			_TextToSpeechEvents_Event events = (_TextToSpeechEvents_Event)Activator.CreateInstance(attribute.EventProvider, engine);
+			_TextToSpeechEvents_VisualEventHandler visual = (phoneme, enginePhoneme, hints, mouthHeight, mouthWidth, mouthUpturn, jawOpen, teethUpper, teethLower, tongue, lipTension) =>
+				Console.WriteLine("Visual phoneme=" + phoneme + " mouthHeight=" + mouthHeight + " mouthWidth=" + mouthWidth + " jawOpen=" + jawOpen);
+			events.SpeakingStarted += () => Console.WriteLine("SpeakingStarted");
+			events.Visual += visual;
+			events.SpeakingDone += () => Console.WriteLine("SpeakingDone");
+			engine.Speak(text);
+			Console.WriteLine("-- Visual handler removed --");
+			events.Visual -= visual;
+			engine.Speak(text);
+		}
+	}
+}
