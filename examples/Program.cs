@@ -1,5 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
+using CoreAudioApi;
+using CoreAudioMuteMicAPI;
 using HTTSLib;
 
 namespace Examples
@@ -15,8 +17,9 @@ namespace Examples
 			switch (args.Length > 0 ? args[0] : "")
 			{
 				case "tts": Tts(args[1]); return 0;
+				case "mic": Mic(); return 0;
 				default:
-					Console.WriteLine("usage: Examples.exe tts TEXT");
+					Console.WriteLine("usage: Examples.exe tts TEXT | mic");
 					return 1;
 			}
 		}
@@ -40,6 +43,24 @@ namespace Examples
 			Console.WriteLine("-- Visual handler removed --");
 			events.Visual -= visual;
 			engine.Speak(text);
+		}
+
+		static void Mic()
+		{
+			MMDeviceEnumerator.PluggedIn.Add(new MMDevice("Microphone", EDataFlow.eCapture, EDeviceState.DEVICE_STATE_ACTIVE));
+			MMDeviceEnumerator.PluggedIn.Add(new MMDevice("Microphone Array", EDataFlow.eCapture, EDeviceState.DEVICE_STATE_ACTIVE));
+			MicMute micMute = new MicMute();
+			micMute.SetMute(true);
+			PrintEndpoints("muted");
+			micMute.SetMute(false);
+			PrintEndpoints("unmuted");
+		}
+
+		static void PrintEndpoints(string title)
+		{
+			Console.WriteLine(title + ":");
+			foreach (MMDevice device in MMDeviceEnumerator.PluggedIn)
+				Console.WriteLine("  " + device.FriendlyName + ": Mute=" + device.AudioEndpointVolume.Mute);
 		}
 	}
 }
