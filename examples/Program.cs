@@ -1,8 +1,11 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using CoreAudioApi;
 using CoreAudioMuteMicAPI;
 using HTTSLib;
+using SWFToImageLibrary;
 
 namespace Examples
 {
@@ -18,8 +21,9 @@ namespace Examples
 			{
 				case "tts": Tts(args[1]); return 0;
 				case "mic": Mic(); return 0;
+				case "swf": Swf(args[1], int.Parse(args[2]), int.Parse(args[3]), args[4]); return 0;
 				default:
-					Console.WriteLine("usage: Examples.exe tts TEXT | mic");
+					Console.WriteLine("usage: Examples.exe tts TEXT | mic | swf FILE.swf WIDTH HEIGHT OUT.png");
 					return 1;
 			}
 		}
@@ -61,6 +65,14 @@ namespace Examples
 			Console.WriteLine(title + ":");
 			foreach (MMDevice device in MMDeviceEnumerator.PluggedIn)
 				Console.WriteLine("  " + device.FriendlyName + ": Mute=" + device.AudioEndpointVolume.Mute);
+		}
+
+		static void Swf(string swfPath, int width, int height, string pngPath)
+		{
+			SWFToImageIndex.InitLibrary();
+			Image image = SWFToImageIndex.GetImageFromSWF(swfPath, width, height);
+			image.Save(pngPath, ImageFormat.Png);
+			Console.WriteLine("Saved " + image.Width + "x" + image.Height + " image of " + swfPath + " to " + pngPath);
 		}
 	}
 }
