@@ -1,10 +1,14 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.IO;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 using CoreAudioApi;
 using CoreAudioMuteMicAPI;
 using HTTSLib;
+using JalriRex;
+using SpeechLib;
 using SWFToImageLibrary;
 
 namespace Examples
@@ -22,8 +26,9 @@ namespace Examples
 				case "tts": Tts(args[1]); return 0;
 				case "mic": Mic(); return 0;
 				case "swf": Swf(args[1], int.Parse(args[2]), int.Parse(args[3]), args[4]); return 0;
+				case "character": Character(args[1], args[2], args[3]); return 0;
 				default:
-					Console.WriteLine("usage: Examples.exe tts TEXT | mic | swf FILE.swf WIDTH HEIGHT OUT.png");
+					Console.WriteLine("usage: Examples.exe tts TEXT | mic | swf FILE.swf WIDTH HEIGHT OUT.png | character FACE.xml TEXT ANIMATION");
 					return 1;
 			}
 		}
@@ -73,6 +78,33 @@ namespace Examples
 			Image image = SWFToImageIndex.GetImageFromSWF(swfPath, width, height);
 			image.Save(pngPath, ImageFormat.Png);
 			Console.WriteLine("Saved " + image.Width + "x" + image.Height + " image of " + swfPath + " to " + pngPath);
+		}
+
+		/// <summary>
+		/// A form hosting the character, which fits itself to the face.
+		/// </summary>
+		static void Character(string facePath, string text, string animation)
+		{
+			Form form = new Form();
+			form.Text = "Character";
+			IxlerexCharacterControl character = new IxlerexCharacterControl();
+			character.OnClientResizeNeeded += (width, height) =>
+			{
+				character.Size = new Size(width, height);
+				form.ClientSize = new Size(width, height);
+			};
+			character.OnDebugInfoSend += line => Console.WriteLine(line);
+			form.Controls.Add(character);
+
+			ISpeechObjectTokens voices = character.GetVoices();
+			for (int i = 0; i < voices.Count; i++)
+				Console.WriteLine("Voice " + i + ": " + voices.Item(i).GetDescription(0));
+
+			character.LoadFaceXML(Path.GetFullPath(facePath));
+			character.StartSpeakThread();
+			character.PlayAnimation(animation);
+			character.SpeakText(text);
+			Application.Run(form);
 		}
 	}
 }

@@ -56,6 +56,25 @@ namespace JalriRex
 		}
 		
 		
+		/// <summary>
+		/// Makes the canvas, with animation on, and the voice, and joins their events to the
+		/// handlers below.
+		/// </summary>
+		public IxlerexCharacterControl()
+		{
+			InitializeComponent();
+			canvas = new IxlerexCharacterCanvas(true);
+			canvas.OnClientResizeNeeded += new IxlerexCharacterCanvas.ClientResizeNeeded(Canvas_OnClientResizeNeeded);
+			canvas.OnDebugInfoSend += new IxlerexCharacterCanvas.DebugInfoSend(Canvas_OnDebugInfoSend);
+			canvas.OnInterruptSpeakThreadRequest += new IxlerexCharacterCanvas.InterruptSpeakThreadRequest(canvas_OnInterruptSpeakThreadRequest);
+			canvas.OnUnsupportedFileExtension += new IxlerexCharacterCanvas.UnsupportedFileExtension(canvas_OnUnsupportedFileExtension);
+			this.Controls.Add(canvas);
+
+			voice = new SpVoice();
+			voice.Viseme += new _ISpeechVoiceEvents_VisemeEventHandler(voice_Viseme);
+			voice.EndStream += new _ISpeechVoiceEvents_EndStreamEventHandler(voice_EndStream);
+		}
+
 		/// <summary> 
 		/// Clean up any resources being used.
 		/// </summary>
