@@ -7,6 +7,8 @@ using System.Windows.Forms;
 using CoreAudioApi;
 using CoreAudioMuteMicAPI;
 using HTTSLib;
+using Ixlerex.Verbot5;
+using IxlerexCharacterStudioLibrary;
 using JalriRex;
 using SpeechLib;
 using SWFToImageLibrary;
@@ -27,8 +29,10 @@ namespace Examples
 				case "mic": Mic(); return 0;
 				case "swf": Swf(args[1], int.Parse(args[2]), int.Parse(args[3]), args[4]); return 0;
 				case "character": Character(args[1], args[2], args[3]); return 0;
+				case "tip": new StartupTipPopup().ShowDialog(); return 0;
+				case "merge": Merge(args[1]); return 0;
 				default:
-					Console.WriteLine("usage: Examples.exe tts TEXT | mic | swf FILE.swf WIDTH HEIGHT OUT.png | character FACE.xml TEXT ANIMATION");
+					Console.WriteLine("usage: Examples.exe tts TEXT | mic | swf FILE.swf WIDTH HEIGHT OUT.png | character FACE.xml TEXT ANIMATION | tip | merge DEST.vkb");
 					return 1;
 			}
 		}
@@ -105,6 +109,29 @@ namespace Examples
 			character.PlayAnimation(animation);
 			character.SpeakText(text);
 			Application.Run(form);
+		}
+
+		static void Merge(string destPath)
+		{
+			KnowledgeBase kb = (KnowledgeBase)new XMLToolbox(typeof(KnowledgeBase)).LoadXML(destPath);
+			MergeKnowledgeBasesPopup popup = new MergeKnowledgeBasesPopup(kb);
+			DialogResult result = popup.ShowDialog();
+			Console.WriteLine("Merge closed with " + result);
+			if (result == DialogResult.OK)
+				PrintRules(kb.Rules, "");
+		}
+
+		static void PrintRules(System.Collections.Generic.List<Rule> rules, string indent)
+		{
+			foreach (Rule rule in rules)
+			{
+				Console.WriteLine(indent + "Rule " + rule.Id + ": " + rule.Name);
+				foreach (Input input in rule.Inputs)
+					Console.WriteLine(indent + "  input " + input.Id + ": " + input.Text);
+				foreach (Output output in rule.Outputs)
+					Console.WriteLine(indent + "  output " + output.Id + ": " + output.Text);
+				PrintRules(rule.Children, indent + "    ");
+			}
 		}
 	}
 }

@@ -7,6 +7,7 @@ using System.Data;
 using System.Threading;
 using System.Security.Cryptography;
 using System.Resources;
+using IxlerexCharacterStudioLibrary;
 
 namespace Ixlerex.Verbot5
 {
@@ -534,7 +535,7 @@ namespace Ixlerex.Verbot5
                             removeDuplicateOutputs(rDest);
 
                             // doInit built a node for every destination rule before the merge
-                            // thread started, so this lookup finds one.
+                            // started, so this lookup finds one.
                             MergedRuleNode mrn = getMergedRuleNode(rDest.Id);
                             mrn.ForeColor = Color.Green;
 
@@ -706,17 +707,12 @@ namespace Ixlerex.Verbot5
                 // merging.
                 if (kbSource != null && kbDest != null)
                 {
-                    // This must run on the UI thread before the merge starts, because the merge
-                    // looks up nodes in mergedRules.
+                    // This must run before the merge starts, because the merge looks up nodes
+                    // in mergedRules.
                     doInit();
 
-                    ThreadStart ts = new ThreadStart(this.performKnowledgeBaseMerge);
-                    Thread mergeThread = new Thread(ts);
-                    // A background thread does not keep the process alive if the editor closes
-                    // mid-merge.
-                    mergeThread.IsBackground = true;
-
-                    mergeThread.Start();
+                    // The merge writes to the controls, so it runs here, on the UI thread.
+                    performKnowledgeBaseMerge();
                 } 
                 else
                 {
