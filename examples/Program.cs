@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -121,7 +122,7 @@ namespace Examples
 				PrintRules(kb.Rules, "");
 		}
 
-		static void PrintRules(System.Collections.Generic.List<Rule> rules, string indent)
+		static void PrintRules(List<Rule> rules, string indent)
 		{
 			foreach (Rule rule in rules)
 			{
