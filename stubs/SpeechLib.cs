@@ -1,5 +1,6 @@
 // Stand-in for SpeechLib, the COM interop of a Windows speech engine, which can't run here: a voice
-// that "speaks" a text on a thread of its own by raising one Viseme event per letter, then EndStream.
+// that "speaks" a text on a thread of its own by raising one Viseme event per letter, then, for a text
+// spoken to its end, one more for the silence after it (SVP_0), then EndStream.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -138,7 +139,8 @@ namespace SpeechLib
 		}
 
 		/// <summary>
-		/// Speaks the queued streams in order, until none is left.
+		/// Speaks the queued streams in order, until none is left. A stream that isn't empty and
+		/// isn't purged ends with the silence after its last sound, viseme 0.
 		/// </summary>
 		private void speakLoop()
 		{
@@ -157,6 +159,8 @@ namespace SpeechLib
 						Viseme(stream, i, letterDuration, visemeOf(text, i + 1), SpeechVisemeFeature.SVF_None, visemeOf(text, i));
 					Thread.Sleep(letterDuration);
 				}
+				if (text.Length > 0 && stream >= purgedBelow && Viseme != null)
+					Viseme(stream, text.Length, letterDuration, SpeechVisemeType.SVP_0, SpeechVisemeFeature.SVF_None, SpeechVisemeType.SVP_0);
 				if (EndStream != null)
 					EndStream(stream, text.Length);
 				lock (texts)

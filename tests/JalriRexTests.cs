@@ -226,6 +226,7 @@ namespace Tests
 			}));
 
 			Assert.Equal(new[] { Color.FromArgb(255, 128, 0).ToArgb(), Color.FromArgb(0, 192, 0).ToArgb() }, shown.Where(c => c != Rest.ToArgb()));
+			Assert.True(Is(Rest, Shown()));
 		}
 
 		[Fact]
