@@ -66,6 +66,9 @@ namespace Tests
 		{
 			kb = (KnowledgeBase)new XMLToolbox(typeof(KnowledgeBase)).LoadXML(Samples.PathOf("dest.vkb"));
 			MergeKnowledgeBasesPopup popup = new MergeKnowledgeBasesPopup(kb);
+			// Mono's dialog opens on the folder it remembers, which may be gone: go to the samples first.
+			((OpenFileDialog)typeof(MergeKnowledgeBasesPopup).GetField("mergeKBOpenFileDialog", BindingFlags.NonPublic | BindingFlags.Instance)
+				.GetValue(popup)).InitialDirectory = Samples.PathOf("");
 			popup.Show();
 			return popup;
 		}
