@@ -104,6 +104,8 @@ namespace Tests
 		{
 			Size asked = Size.Empty;
 			control.OnClientResizeNeeded += (width, height) => asked = new Size(width, height);
+			// Drawn away from the host's corner.
+			Canvas.Location = new Point(30, 30);
 
 			control.LoadFaceXML(FacePath);
 
@@ -141,6 +143,9 @@ namespace Tests
 		[Fact]
 		public void AnAnimationPlaysItsFramesInOrderThenItsReturnAnimation()
 		{
+			// Queued before any face is loaded, so it has no frames.
+			control.PlayAnimation("none");
+			Thread.Sleep(200);
 			control.LoadFaceXML(FacePath);
 			List<Bitmap> shown = new List<Bitmap>();
 			List<long> times = new List<long>();
@@ -176,6 +181,17 @@ namespace Tests
 
 			Canvas.SetSpeaking(false);
 			Assert.True(WaitFor(() => Is(Rest, ColorOf(Canvas.BitmapToShow))));
+		}
+
+		[Fact]
+		public void AnAnimationThatHoldsItsLastFrameForSpeechEndsWhenNoneComes()
+		{
+			// No speak thread is started: the animation thread has none to interrupt.
+			control.LoadFaceXML(WriteFace(c => c.Animations[2].HoldLastFrameForSpeak = true));
+
+			control.PlayAnimation("Blink");
+			Assert.True(WaitFor(() => Logged("Interrupting Speak Thread Sleep")));
+			Assert.True(WaitFor(() => Is(Rest, Shown())));
 		}
 
 		[Fact]
@@ -243,8 +259,11 @@ namespace Tests
 			control.PlayAnimation("Blink");
 			Assert.True(WaitFor(() => !Canvas.CanSpeak));
 			control.SpeakText("queued");
+			Thread.Sleep(150);
 			control.StopAll();
 			Assert.False(WaitFor(() => control.IsSpeaking(), 600));
+			control.SpeakText("again");
+			Assert.True(WaitFor(() => control.IsSpeaking()));
 		}
 
 		[Fact]
@@ -277,6 +296,32 @@ namespace Tests
 			Assert.True(WaitFor(() => (blinked |= Is(Blink, ColorOf(Canvas.BitmapToShow))) && Logged("Changing Current Idle Level: 2"), 6000));
 			Assert.True(WaitFor(() => Is(Wave1, ColorOf(Canvas.BitmapToShow))));
 			Assert.False(Logged("Changing Current Idle Level: 3"));
+		}
+
+		[Fact]
+		public void LoadingAFaceAgainOrDisposingLeavesNoOldIdleTimer()
+		{
+			IxlerexCharacterCanvas canvas = new IxlerexCharacterCanvas(true);
+			canvas.OnDebugInfoSend += line => { lock (debug) debug.Add(line); };
+			string path = WriteFace(c =>
+			{
+				foreach (IdleLevel level in c.IdleLevels)
+					level.MinStartDelay = level.MaxStartDelay = level.MinDuration = level.MaxDuration = level.MinInterval = level.MaxInterval = 1;
+			});
+			canvas.LoadFaceXML(path);
+			canvas.LoadFaceXML(path);
+			Stopwatch watch = Stopwatch.StartNew();
+
+			// One second of start delay, then one of idling, counted by one timer.
+			Assert.True(WaitFor(() => Logged("Changing Current Idle Level: 2"), 6000));
+			Assert.InRange(watch.ElapsedMilliseconds, 1800, 6000);
+
+			canvas.Dispose();
+			Thread.Sleep(500);
+			lock (debug) debug.Clear();
+			Thread.Sleep(1500);
+			Assert.False(Logged("Animation State"));
+			canvas.AnimationEnabled = false;
 		}
 	}
 }

@@ -46,6 +46,11 @@ namespace JalriRex
 
 		private CharacterState characterState;
 		/// <summary>
+		/// Taken while characterState is changed, since the speech and animation threads both
+		/// change it.
+		/// </summary>
+		private object characterStateLock = new object();
+		/// <summary>
 		/// The value -1 makes OnPaint draw only the animation bitmaps and skip the viseme images.
 		/// It stays -1 until SetVisemeImage picks a viseme.
 		/// </summary>
@@ -55,9 +60,9 @@ namespace JalriRex
 		private bool bHoldingOnLastFrameForSpeak;
 		/// <summary>
 		/// Holds lowercased animation names. Callers and the idle timer add to it, and the
-		/// animation thread takes from it.
+		/// animation thread takes from it, so it is synchronized.
 		/// </summary>
-		private System.Collections.Queue animationQueue = new System.Collections.Queue();
+		private System.Collections.Queue animationQueue = System.Collections.Queue.Synchronized(new System.Collections.Queue());
 		private System.Drawing.Bitmap animationUnderlayBitmap;
 		private string faceCurrentBasePath="";
 		private System.Drawing.Bitmap bitmapToShow;
@@ -107,6 +112,7 @@ namespace JalriRex
 
 			XmlToolbox = new XMLToolbox(typeof(Character), types);
 			faceVisemeGroupImageIndex = new Hashtable();
+			faceAnimationIndex = new Hashtable();
 			AnimationEnabled = bAnimationEnabled;
 
 			if (AnimationEnabled)
@@ -171,6 +177,10 @@ namespace JalriRex
 				if(components != null)
 				{
 					components.Dispose();
+				}
+				if(idleTimer != null)
+				{
+					idleTimer.Dispose();
 				}
 			}
 			base.Dispose( disposing );
@@ -257,12 +267,14 @@ namespace JalriRex
 		{
 			if(bSpeakingOn)
 			{
-				characterState = characterState | CharacterState.Speaking;
+				lock(characterStateLock)
+					characterState = characterState | CharacterState.Speaking;
 			}
 			else
 			{
 				// Clears only the Speaking bit and keeps Animating if it is set.
-				characterState=characterState & CharacterState.Animating;
+				lock(characterStateLock)
+					characterState=characterState & CharacterState.Animating;
 			}
 		}
 
@@ -331,7 +343,8 @@ namespace JalriRex
 							animationUnderlayBitmap = null;
 						}
 
-						characterState = characterState | CharacterState.Animating;
+						lock(characterStateLock)
+							characterState = characterState | CharacterState.Animating;
 						sendDebugInfo("Animation State: " + characterState);
 
 						// Stops viseme images from being painted over the frames until speech
@@ -407,10 +420,11 @@ namespace JalriRex
 						}
 					}
 
-					// Runs even for a name with no loaded frames. Replacing the whole state with
-					// Default also clears the Speaking bit.
+					// Runs even for a name with no loaded frames. Only the Animating bit is cleared,
+					// so speech that goes on keeps the Speaking bit.
 					iCurrentVisemeIndex=0;
-					characterState = CharacterState.Default;
+					lock(characterStateLock)
+						characterState = characterState & CharacterState.Speaking;
 					SetVisemeGroup("");
 					this.Invalidate();
 				}
@@ -426,6 +440,9 @@ namespace JalriRex
 			loadImages();
 			SetVisemeImage(0);
 
+			// The previous face's timer stops, so that only one timer counts the idle ticks.
+			if (idleTimer != null)
+				idleTimer.Dispose();
 			if (characterCurrent != null && characterCurrent.IdleLevels.Count > 0)
 			{
 				// The 100 ms interval is what makes each idle counter step a tenth of a second.
@@ -501,8 +518,8 @@ namespace JalriRex
 				{
 
 					graphics.Transform = new Matrix();
-					// Clipped to the control's Bounds rectangle.
-					graphics.Clip = new Region(this.Bounds);
+					// Clipped to the control's client area, whatever its location in the parent.
+					graphics.Clip = new Region(this.ClientRectangle);
 
 					RectangleF clippingRect = graphics.ClipBounds;
 
@@ -574,8 +591,10 @@ namespace JalriRex
 					if(UseDoubleBuffer)
 					{
 						// Copies the finished buffer to the screen in one step.
-						System.Drawing.Graphics formGraphics = this.CreateGraphics();
-						graphicsDoubleBuffer.Render(formGraphics);
+						using(System.Drawing.Graphics formGraphics = this.CreateGraphics())
+						{
+							graphicsDoubleBuffer.Render(formGraphics);
+						}
 					}
 				}
 			}
@@ -637,6 +656,7 @@ namespace JalriRex
 		protected override void OnResize(EventArgs e)
 		{
 			recreateDoubleBuffer();
+			base.OnResize(e);
 		}
 
 		private void loadImages()

@@ -106,12 +106,14 @@ namespace JalriRex
 
 		
 
-		Queue speakQueue = new Queue();		
+		Queue speakQueue = Queue.Synchronized(new Queue());		
 		Thread speakThread;
 		
 		void interruptSpeakThread()
 		{
-			this.speakThread.Interrupt();
+			// There is nothing to interrupt until StartSpeakThread has run.
+			if(this.speakThread != null)
+				this.speakThread.Interrupt();
 		}
 
 		public void StartSpeakThread()
@@ -183,7 +185,15 @@ namespace JalriRex
 					// not start during non-speech animation frames.
 					sleepWhileAnimatingNonSpeechFrames();					
 					canvas.ResetIdleTimer();
-					textToSpeech(speakQueue.Dequeue().ToString());					
+					// StopAll may have emptied the queue while this thread waited.
+					object textToSpeak = null;
+					lock(speakQueue.SyncRoot)
+					{
+						if(speakQueue.Count > 0)
+							textToSpeak = speakQueue.Dequeue();
+					}
+					if(textToSpeak != null)
+						textToSpeech(textToSpeak.ToString());
 				}
 				try
 				{
