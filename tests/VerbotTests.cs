@@ -117,7 +117,8 @@ namespace Tests
 			Assert.Equal(new[] { "Very well." }, greeting.Children[0].Outputs.Skip(1).Select(o => o.Text));
 			Assert.Equal("What is new", greeting.Children[1].Name);
 			Assert.Equal("Weather", weather.Name);
-			string[] ids = { greeting.Id, greeting.Children[0].Id, greeting.Children[1].Id, kb.Rules[1].Id, weather.Id };
+			string[] ids = { greeting.Id, greeting.Children[0].Id, greeting.Children[1].Id, kb.Rules[1].Id, kb.Rules[1].Children[0].Id, weather.Id,
+				kb.Rules[3].Id, kb.Rules[3].Children[0].Id };
 			Assert.Equal(ids.Length, ids.Distinct().Count());
 
 			TreeNode greetingNode = tree.Nodes[0];
@@ -127,7 +128,8 @@ namespace Tests
 			foreach (string step in new[] { "Found duplicate inputs on Rules: 'Greeting', and 'Hello'", "Found duplicate inputs on Rules: 'How are you', and 'How are you doing'",
 				"Duplicate Input ID was found and regenerated in the: 'Greeting'", "Duplicate Output ID was found and regenerated in the: 'Greeting'",
 				"Duplicate Rule ID was found and regenerated in the: 'What is new'", "A new child rule: 'What is new' was added to the: 'Greeting' rule.",
-				"Duplicate Rule ID was found and regenerated in the: 'Weather'", "A new rule: 'Weather' was added" })
+				"Duplicate Rule ID was found and regenerated in the: 'Weather'", "A new rule: 'Weather' was added",
+				"Duplicate Rule ID was found and regenerated in the: 'Thanks'", "Duplicate Rule ID was found and regenerated in the: 'No problem'" })
 				Assert.Contains(step, log);
 
 			tree.SelectedNode = greetingNode.Nodes[1];

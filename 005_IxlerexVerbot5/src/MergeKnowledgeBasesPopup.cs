@@ -600,15 +600,20 @@ namespace Ixlerex.Verbot5
         /// <param name="rNew"></param>
         private void ensureUniqueRuleId(Rule rNew)
         {
-            // The id is regenerated until it is unused. The final id is recorded so later new
-            // rules cannot take it. Only the rule's own id is checked, not its children's.
-            while (usedRuleIdList.Contains(rNew.Id))
+            // The id is regenerated until no rule in kbDest, at any depth, and no recorded id has
+            // it. The final id is recorded so later new rules cannot take it. The children come
+            // along with the rule, so their ids are made unique too.
+            while (usedRuleIdList.Contains(rNew.Id) || kbDest.GetRule(rNew.Id) != null)
             {
                 infoRichTextBox.SelectionColor = Color.OrangeRed;
                 infoRichTextBox.SelectedText = "A Duplicate Rule ID was found and regenerated in the: '" + rNew.Name + "' rule.\r\n";
                 rNew.Id = kbDest.GetNewRuleId();
             }
             usedRuleIdList.Add(rNew.Id);
+            foreach (Rule rChild in rNew.Children)
+            {
+                ensureUniqueRuleId(rChild);
+            }
         }
 
 
