@@ -52,7 +52,7 @@ namespace HTTSLib {
 				if (m_ConnectionPoint != null) {
 					foreach (_TextToSpeechEvents_SinkHelper tempSinkHelper in m_aEventSinkHelpers)
 						m_ConnectionPoint.Unadvise(tempSinkHelper.m_dwCookie);
-					Marshal.ReleaseComObject((IConnectionPoint)m_ConnectionPoint);
+					Marshal.ReleaseComObject(m_ConnectionPoint);
 				}
 			}
 			finally {

@@ -90,31 +90,12 @@ namespace HTTSLib {
 		IConnectionPoint m_ConnectionPoint;
 
 		/// <summary>
-		/// Init looks up the engine's connection point for the event interface whose ID is given by
-		/// these 16 bytes. The sink list is created only here, so Init must run before any Add.
+		/// Init looks up the engine's connection point for the _TextToSpeechEvents interface. The sink
+		/// list is created only here, so Init must run before any Add.
 		/// </summary>
 		void Init() {
-			IConnectionPoint tempConnectionPoint = null;
-			Guid tmpGuid = new Guid(new byte[] {
-				49,
-				227,
-				152,
-				35,
-				110,
-				92,
-				209,
-				17,
-				140,
-				101,
-				0,
-				96,
-				8,
-				24,
-				65,
-				222
-			});
-			m_ConnectionPointContainer.FindConnectionPoint(ref tmpGuid, out tempConnectionPoint);
-			m_ConnectionPoint = (IConnectionPoint)tempConnectionPoint;
+			Guid tmpGuid = typeof(_TextToSpeechEvents).GUID;
+			m_ConnectionPointContainer.FindConnectionPoint(ref tmpGuid, out m_ConnectionPoint);
 			m_aEventSinkHelpers = new ArrayList();
 		}
 
@@ -131,7 +112,7 @@ namespace HTTSLib {
 				// Advise is called before the sink is stored. If Advise throws, nothing is added
 				// to the list. An event that arrives before the delegate is assigned finds a null
 				// field and is dropped.
-				m_ConnectionPoint.Advise((_TextToSpeechEvents_SinkHelper)tempSinkHelper, out cookie);
+				m_ConnectionPoint.Advise(tempSinkHelper, out cookie);
 				tempSinkHelper.m_dwCookie = cookie;
 				tempSinkHelper.m_ClickInDelegate = handler;
 				// Each add creates a new sink, so adding the same handler twice means it runs
@@ -166,7 +147,7 @@ namespace HTTSLib {
 							// connection. Removing the remaining one then sees a count of 1, so
 							// the connection is released.
 							if (count <= 1) {
-								Marshal.ReleaseComObject((IConnectionPoint)m_ConnectionPoint);
+								Marshal.ReleaseComObject(m_ConnectionPoint);
 								// Setting both fields to null makes the next add call Init again.
 								m_ConnectionPoint = null;
 								m_aEventSinkHelpers = null;
@@ -191,7 +172,7 @@ namespace HTTSLib {
 					Init();
 				_TextToSpeechEvents_SinkHelper tempSinkHelper = new _TextToSpeechEvents_SinkHelper();
 				int cookie = 0;
-				m_ConnectionPoint.Advise((_TextToSpeechEvents_SinkHelper)tempSinkHelper, out cookie);
+				m_ConnectionPoint.Advise(tempSinkHelper, out cookie);
 				tempSinkHelper.m_dwCookie = cookie;
 				tempSinkHelper.m_ClickOutDelegate = handler;
 				m_aEventSinkHelpers.Add(tempSinkHelper);
@@ -216,7 +197,7 @@ namespace HTTSLib {
 							m_aEventSinkHelpers.RemoveAt(i);
 							m_ConnectionPoint.Unadvise(tempSinkHelper.m_dwCookie);
 							if (count <= 1) {
-								Marshal.ReleaseComObject((IConnectionPoint)m_ConnectionPoint);
+								Marshal.ReleaseComObject(m_ConnectionPoint);
 								m_ConnectionPoint = null;
 								m_aEventSinkHelpers = null;
 							}
@@ -240,7 +221,7 @@ namespace HTTSLib {
 					Init();
 				_TextToSpeechEvents_SinkHelper tempSinkHelper = new _TextToSpeechEvents_SinkHelper();
 				int cookie = 0;
-				m_ConnectionPoint.Advise((_TextToSpeechEvents_SinkHelper)tempSinkHelper, out cookie);
+				m_ConnectionPoint.Advise(tempSinkHelper, out cookie);
 				tempSinkHelper.m_dwCookie = cookie;
 				tempSinkHelper.m_AttribChangedDelegate = handler;
 				m_aEventSinkHelpers.Add(tempSinkHelper);
@@ -264,7 +245,7 @@ namespace HTTSLib {
 							m_aEventSinkHelpers.RemoveAt(i);
 							m_ConnectionPoint.Unadvise(tempSinkHelper.m_dwCookie);
 							if (count <= 1) {
-								Marshal.ReleaseComObject((IConnectionPoint)m_ConnectionPoint);
+								Marshal.ReleaseComObject(m_ConnectionPoint);
 								m_ConnectionPoint = null;
 								m_aEventSinkHelpers = null;
 							}
@@ -288,7 +269,7 @@ namespace HTTSLib {
 					Init();
 				_TextToSpeechEvents_SinkHelper tempSinkHelper = new _TextToSpeechEvents_SinkHelper();
 				int cookie = 0;
-				m_ConnectionPoint.Advise((_TextToSpeechEvents_SinkHelper)tempSinkHelper, out cookie);
+				m_ConnectionPoint.Advise(tempSinkHelper, out cookie);
 				tempSinkHelper.m_dwCookie = cookie;
 				tempSinkHelper.m_SpeakingStartedDelegate = handler;
 				m_aEventSinkHelpers.Add(tempSinkHelper);
@@ -312,7 +293,7 @@ namespace HTTSLib {
 							m_aEventSinkHelpers.RemoveAt(i);
 							m_ConnectionPoint.Unadvise(tempSinkHelper.m_dwCookie);
 							if (count <= 1) {
-								Marshal.ReleaseComObject((IConnectionPoint)m_ConnectionPoint);
+								Marshal.ReleaseComObject(m_ConnectionPoint);
 								m_ConnectionPoint = null;
 								m_aEventSinkHelpers = null;
 							}
@@ -336,7 +317,7 @@ namespace HTTSLib {
 					Init();
 				_TextToSpeechEvents_SinkHelper tempSinkHelper = new _TextToSpeechEvents_SinkHelper();
 				int cookie = 0;
-				m_ConnectionPoint.Advise((_TextToSpeechEvents_SinkHelper)tempSinkHelper, out cookie);
+				m_ConnectionPoint.Advise(tempSinkHelper, out cookie);
 				tempSinkHelper.m_dwCookie = cookie;
 				tempSinkHelper.m_SpeakingDoneDelegate = handler;
 				m_aEventSinkHelpers.Add(tempSinkHelper);
@@ -360,7 +341,7 @@ namespace HTTSLib {
 							m_aEventSinkHelpers.RemoveAt(i);
 							m_ConnectionPoint.Unadvise(tempSinkHelper.m_dwCookie);
 							if (count <= 1) {
-								Marshal.ReleaseComObject((IConnectionPoint)m_ConnectionPoint);
+								Marshal.ReleaseComObject(m_ConnectionPoint);
 								m_ConnectionPoint = null;
 								m_aEventSinkHelpers = null;
 							}
@@ -384,7 +365,7 @@ namespace HTTSLib {
 					Init();
 				_TextToSpeechEvents_SinkHelper tempSinkHelper = new _TextToSpeechEvents_SinkHelper();
 				int cookie = 0;
-				m_ConnectionPoint.Advise((_TextToSpeechEvents_SinkHelper)tempSinkHelper, out cookie);
+				m_ConnectionPoint.Advise(tempSinkHelper, out cookie);
 				tempSinkHelper.m_dwCookie = cookie;
 				tempSinkHelper.m_SpeakDelegate = handler;
 				m_aEventSinkHelpers.Add(tempSinkHelper);
@@ -408,7 +389,7 @@ namespace HTTSLib {
 							m_aEventSinkHelpers.RemoveAt(i);
 							m_ConnectionPoint.Unadvise(tempSinkHelper.m_dwCookie);
 							if (count <= 1) {
-								Marshal.ReleaseComObject((IConnectionPoint)m_ConnectionPoint);
+								Marshal.ReleaseComObject(m_ConnectionPoint);
 								m_ConnectionPoint = null;
 								m_aEventSinkHelpers = null;
 							}
@@ -432,7 +413,7 @@ namespace HTTSLib {
 					Init();
 				_TextToSpeechEvents_SinkHelper tempSinkHelper = new _TextToSpeechEvents_SinkHelper();
 				int cookie = 0;
-				m_ConnectionPoint.Advise((_TextToSpeechEvents_SinkHelper)tempSinkHelper, out cookie);
+				m_ConnectionPoint.Advise(tempSinkHelper, out cookie);
 				tempSinkHelper.m_dwCookie = cookie;
 				tempSinkHelper.m_VisualDelegate = handler;
 				m_aEventSinkHelpers.Add(tempSinkHelper);
@@ -456,7 +437,7 @@ namespace HTTSLib {
 							m_aEventSinkHelpers.RemoveAt(i);
 							m_ConnectionPoint.Unadvise(tempSinkHelper.m_dwCookie);
 							if (count <= 1) {
-								Marshal.ReleaseComObject((IConnectionPoint)m_ConnectionPoint);
+								Marshal.ReleaseComObject(m_ConnectionPoint);
 								m_ConnectionPoint = null;
 								m_aEventSinkHelpers = null;
 							}
