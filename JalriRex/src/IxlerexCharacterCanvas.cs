@@ -391,7 +391,7 @@ namespace JalriRex
 									sendDebugInfo("Holding Frame for speaking.");
 									this.bHoldingOnLastFrameForSpeak=true;
 									FrameImage frameImage = 
-										(FrameImage)frameImageList[frameImageList.Count-1];
+										frameImageList[frameImageList.Count-1];
 									SetVisemeGroup(frameImage.BaseFrameObject.VisemeGroupName);
 									bitmapToShow = frameImage.ImageBitmap;
 									this.Invalidate();

@@ -162,7 +162,7 @@ namespace JalriRex
 
 		public ISpeechObjectTokens GetVoices()
 		{
-			return (ISpeechObjectTokens)voice.GetVoices("","");
+			return voice.GetVoices("","");
 		}
 
 		//////////////////////////////////////////////////////////////////////
@@ -247,7 +247,7 @@ namespace JalriRex
 
 		public void SetSpeechObjectToken(int iVoice)
 		{
-			ISpeechObjectTokens tokens = (ISpeechObjectTokens)(this.voice.GetVoices("",""));
+			ISpeechObjectTokens tokens = this.voice.GetVoices("","");
 			SetSpeechObjectToken(tokens.Item(iVoice));			
 		}
 
@@ -299,15 +299,15 @@ namespace JalriRex
 		
 		private void voice_Viseme(int StreamNumber, object StreamPosition, int Duration, SpeechLib.SpeechVisemeType NextVisemeId, SpeechLib.SpeechVisemeFeature Feature, SpeechLib.SpeechVisemeType CurrentVisemeId)
 		{			
-			string isVisemeSelected = CurrentVisemeId.ToString();
+			string stVisemeName = CurrentVisemeId.ToString();
 			int visemeId = 0;
 			canvas.SetSpeaking(true);			
 			try
 			{
 				// The viseme number is taken from the enum name after its last underscore, so a
 				// name ending in "_7" gives 7. If parsing fails, visemeId stays 0.
-				int lastTagIndex = isVisemeSelected.LastIndexOf("_");
-				string number = isVisemeSelected.Substring(lastTagIndex + 1);
+				int lastTagIndex = stVisemeName.LastIndexOf("_");
+				string number = stVisemeName.Substring(lastTagIndex + 1);
 				visemeId = Int32.Parse(number);				
 			}
 			catch{}

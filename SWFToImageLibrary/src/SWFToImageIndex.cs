@@ -51,10 +51,10 @@ namespace SWFToImageLibrary
                 // The stream stays open because a bitmap from Image.FromStream needs it for its
                 // lifetime.
                 System.IO.MemoryStream ms = new System.IO.MemoryStream(bytes);
-                Bitmap i = (Bitmap)Image.FromStream(ms);
-                i.MakeTransparent(Color.White);
+                Bitmap image = (Bitmap)Image.FromStream(ms);
+                image.MakeTransparent(Color.White);
 
-                swfFileImageIndex[stFullSWFFilePath] = i;
+                swfFileImageIndex[stFullSWFFilePath] = image;
             }
             return ((Image)swfFileImageIndex[stFullSWFFilePath]);
         }                
