@@ -1,6 +1,5 @@
 namespace HTTSLib {
 	using System.Runtime.InteropServices;
-	using System.Runtime.InteropServices.ComTypes;
 	using System.Threading;
 
 	internal sealed partial class _TextToSpeechEvents_EventProvider {
